@@ -1,0 +1,10 @@
+namespace Tube.Services.TubeServiceInterfaces
+{
+    public interface IHapticService
+    {
+        /// <summary>
+        /// The duration is given in milliseconds.
+        /// </summary>
+        void Execute(int milliSeconds);
+    }
+}
