@@ -20,6 +20,12 @@ namespace Tube.CustomControls
             view.SetValue(AdUnitIdProperty, value);
         }
 
+        public string AdUnitId
+        {
+            get => GetAdUnitId(this);
+            set => SetAdUnitId(this, value);
+        }
+
         public AdControlView()
         {
             

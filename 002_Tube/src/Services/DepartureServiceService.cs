@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Akavache;
 using Autofac;
 using Newtonsoft.Json.Linq;
+using Tube.AppConfig;
 using Tube.DependencyService;
 using Tube.Models.Departures;
 using Tube.Models.Journeys;
@@ -21,7 +22,7 @@ namespace Tube.Services {
 
         public IObservable<IEnumerable<StationDepartures>> Get(string stationNaptan) {
             var url
-                = $"https://api.tfl.gov.uk/StopPoint/{stationNaptan}/Arrivals?";
+                = $"{TflConfig.UnifiedApi}/StopPoint/{stationNaptan}/Arrivals?";
 
             // The cache key is the URL without credentials, so the same key is used whatever
             // app_id and app_key are appended.
@@ -53,7 +54,7 @@ namespace Tube.Services {
         public IObservable<IEnumerable<StationDepartures>> GetByNaptanAndLineId(string stationNaptan,
                                                                                 string lineId) {
             var url
-                = $"https://api.tfl.gov.uk/Line/{lineId}/Arrivals/{stationNaptan}?";
+                = $"{TflConfig.UnifiedApi}/Line/{lineId}/Arrivals/{stationNaptan}?";
 
             return BlobCache.UserAccount
                             .GetAndFetchLatest(url, async () => {

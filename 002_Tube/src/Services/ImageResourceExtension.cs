@@ -16,7 +16,7 @@ namespace Tube.Services {
 
 			// Source must be the full embedded resource name; the null second argument means the
 			// assembly is not given explicitly.
-			return ImageSource.FromResource(Source, null);
+			return ImageSource.FromResource(Source, (System.Reflection.Assembly)null);
 		}
 	}
 }

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Akavache;
 using Autofac;
 using Microsoft.AppCenter.Crashes;
+using Tube.AppConfig;
 using Tube.DependencyService;
 using Tube.Models.Departures;
 using Tube.Models.Journeys;
@@ -22,10 +23,10 @@ namespace Tube.Services {
         /// </summary>
         public async Task<JourneyModel> Get(string fromIcs, string toIcs, bool isFastest) {
             string urlLeastInterchange
-                = $"https://api.tfl.gov.uk/Journey/JourneyResults/{fromIcs}/to/{toIcs}?journeyPreference=LeastInterchange&mode=overground,tube,dlr,tram,tflrail&maxWalkingMinutes=0&app_id=YOUR_APP_ID&app_key=YOUR_APP_KEY";
+                = $"{TflConfig.UnifiedApi}/Journey/JourneyResults/{fromIcs}/to/{toIcs}?journeyPreference=LeastInterchange&mode=overground,tube,dlr,tram,tflrail&maxWalkingMinutes=0&app_id=YOUR_APP_ID&app_key=YOUR_APP_KEY";
 
             string urlLeastTime
-                = $"https://api.tfl.gov.uk/Journey/JourneyResults/{fromIcs}/to/{toIcs}?journeyPreference=LeastTime&mode=overground,tube,dlr,tram,tflrail&maxWalkingMinutes=0&app_id=YOUR_APP_ID&app_key=YOUR_APP_KEY";
+                = $"{TflConfig.UnifiedApi}/Journey/JourneyResults/{fromIcs}/to/{toIcs}?journeyPreference=LeastTime&mode=overground,tube,dlr,tram,tflrail&maxWalkingMinutes=0&app_id=YOUR_APP_ID&app_key=YOUR_APP_KEY";
 
 
             try {

@@ -6,7 +6,6 @@ using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
 using Akavache;
-using FFImageLoading;
 using Tube.DependencyService;
 using Tube.Models.Stations;
 using Xamarin.Forms;

@@ -1,7 +1,6 @@
 using Tube.AppConfig;
 using Tube.CustomControls;
 using Tube.Models;
-using Tube.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -11,7 +11,6 @@ using Tube.DependencyService;
 using Tube.Helpers;
 using Tube.Models;
 using Tube.Services;
-using Tube.Views.StationViews;
 using Xamarin.Forms;
 
 namespace Tube.Views.DepartureViews

@@ -17,6 +17,7 @@ using Tube.Models.Stations;
 using Tube.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 
 namespace Tube.Views.DepartureViews {
     /// <summary>

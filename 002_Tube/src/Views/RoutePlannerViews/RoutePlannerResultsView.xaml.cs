@@ -4,9 +4,7 @@ using MvvmHelpers;
 using Tube.CustomControls;
 using Tube.Extensions;
 using Tube.Models.Journeys;
-using Tube.Models.Lines;
 using Tube.Models.Stations;
-using Tube.ViewModels.RoutePlannerViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Tube.Helpers;
 using Tube.Models.Stations;
 using Tube.Services;
-using Tube.Views.StationVIews;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;
 using Microsoft.AppCenter.Analytics;

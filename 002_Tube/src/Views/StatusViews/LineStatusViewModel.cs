@@ -16,7 +16,7 @@ using System.Reactive.Concurrency;
 using MvvmHelpers;
 using Xamarin.Forms;
 using Newtonsoft.Json;
-using static Tube.Services.Settings.SettingsModels;
+using Tube.Services.Settings.SettingsModels;
 using MoreLinq;
 
 namespace Tube.Views.StatusViews

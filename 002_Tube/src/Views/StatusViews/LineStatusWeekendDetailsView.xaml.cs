@@ -7,7 +7,6 @@ namespace Tube.Views.StatusViews
 
     [SuppressMessage("ReSharper", "RedundantExtendsListEntry")]
     [SuppressMessage("ReSharper", "RedundantUsingDirective.Xmls")]
-    [XamlFilePath("Views/StatusViews/LineStatusWeekendDetailsView.xaml")]
     public partial class LineStatusWeekendDetailsView
     {
         private LineStatusWeekendDetailsViewModel viewModel;
