@@ -452,11 +452,12 @@ namespace Tube.Views.DepartureViews
         }
 
         /// <summary>
-        /// Errors release IsBusy so a retry can run; without this the busy guard would reject every
-        /// later load.
+        /// Errors show the retry view and release IsBusy so a retry can run; without this the busy
+        /// guard would reject every later load.
         /// </summary>
         private void Departure_OnError(Exception ex)
         {
+            IsDisconnected = true;
             ShowListView = false;
             IsBusy = false;
             Crashes.TrackError(ex);

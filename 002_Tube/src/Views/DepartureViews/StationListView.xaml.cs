@@ -64,15 +64,12 @@ namespace Tube.Views.DepartureViews
                                 .Where ( i => i.Station.CommonName.ToLower ().Contains ( e.NewTextValue.ToLower () ) ).ToList ();
 
                 // This single group is shown in place of every existing group while search text is
-                // present.
+                // present. The grouped list itself is kept, so each search looks at every station and
+                // clearing the text shows them all again.
                 var searchResults = new GroupedStationsModel () { HeaderTitle = "Search results...", BackgroundColour = "#E4E7E9", TextColour = "#000000" };
                 filtered.ForEach ( i => searchResults.Add ( new StationsModel { Station = i.Station } ) );
 
-                viewModel.GroupedStations.Clear ();
-                // Replace on the range collection clears it and adds this one group, raising one
-                // change notification.
-                viewModel.GroupedStations.Replace ( searchResults );
-                ItemsListView.ItemsSource = viewModel.GroupedStations;
+                ItemsListView.ItemsSource = new [] { searchResults };
             }
 
             /* End loading wheel. */

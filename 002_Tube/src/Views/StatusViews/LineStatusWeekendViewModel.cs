@@ -119,9 +119,9 @@ namespace Tube.Views.StatusViews
 
         private void OnError(Exception ex)
         {
-            // IsDisconnected is only set to true here. Other failures leave it as it was, and it
-            // is cleared only when a load completes.
-            if (!CheckConnectivityHelper.IsConnected()) IsDisconnected = true;
+            // Any failed load, offline or not, shows the retry view; it is cleared only when a
+            // load completes.
+            IsDisconnected = true;
             ShowListView = false;
             IsBusy = false;
             Crashes.TrackError(ex);
