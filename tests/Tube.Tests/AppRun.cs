@@ -66,6 +66,16 @@ namespace Tube.Tests
             Pump(() => Shown != null);
         }
 
+        /// <summary>
+        /// The back button.
+        /// </summary>
+        public void Back()
+        {
+            var page = Shown;
+            page.Navigation.PopAsync();
+            Pump(() => Shown != page);
+        }
+
         public void Pump(Func<bool> until) => StandInPlatform.Pump(until);
 
         /// <summary>
