@@ -76,6 +76,15 @@ namespace Tube.Tests
             Pump(() => Shown != page);
         }
 
+        /// <summary>
+        /// Runs the UI thread a while, for work that shows no change when it is done.
+        /// </summary>
+        public void Settle()
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(300);
+            Pump(() => DateTime.UtcNow > until);
+        }
+
         public void Pump(Func<bool> until) => StandInPlatform.Pump(until);
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace Tube.Tests
             {
                 OpenStation(run, "Bank Underground Station");
 
-                var station = run.Loaded<DepartureListView, DepartureListViewModel>(vm => vm.LineModelItems.Any() && vm.LineModelItems.All(l => l.LineStatus != null));
+                var station = run.Loaded<DepartureListView, DepartureListViewModel>(vm => vm.LineModelItems.Any() && vm.LineModelItems.All(l => !string.IsNullOrEmpty(l.LineStatus)));
 
                 Assert.Equal("Bank", run.Shown.Title);
                 Assert.Equal(new[] { "Central", "DLR", "Northern", "Waterloo & City" }, station.LineModelItems.Select(l => l.LineName).OrderBy(n => n));

@@ -124,6 +124,7 @@ namespace Tube.Tests
                 AppRun.Click(run.Shown, "Go to Settings");
                 run.Pump(() => run.Shown.Title == "Settings");
                 run.Back();
+                run.Loaded<FavouritesView, FavouritesViewModel>();
 
                 AppRun.Click(run.Shown, "Go to Live Status");
                 var lines = run.Loaded<LineStatusView, LineStatusViewModel>().StatusItems;
