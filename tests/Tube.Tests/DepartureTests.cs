@@ -2,13 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reactive.Linq;
+using System.Threading;
 using Autofac;
+using Tube.CustomControls;
 using Tube.DependencyService;
 using Tube.Models;
 using Tube.Models.Departures;
 using Tube.Services;
 using Tube.Views.DepartureViews;
 using Xamarin.Forms;
+using Xamarin.Forms.Maps;
 using Xunit;
 
 namespace Tube.Tests
@@ -32,7 +35,14 @@ namespace Tube.Tests
         {
             using (var run = new AppRun())
             {
+                var unloaded = new StationListView();
+                unloaded.Descendants().OfType<SearchBar>().Single().Text = "oxford";
+                Assert.Empty(unloaded.FindByName<ListView>("ItemsListView").ItemsSource.Cast<GroupedStationsModel>().Single());
+
                 var groups = OpenStations(run).GroupedStations;
+                var loaded = groups.Single();
+                ((IListViewController)run.Shown.FindByName<ListView>("ItemsListView")).SendRefreshing();
+                run.Pump(() => groups.Any() && groups.Single() != loaded);
 
                 var stations = Assert.Single(groups);
                 Assert.Equal("Stations", stations.HeaderTitle);
@@ -76,6 +86,14 @@ namespace Tube.Tests
 
                 station.OnTapCommand.Execute(null);
                 Assert.Contains("open tel:03432221234", run.Output);
+
+                var times = station.Items.Select(d => d.TimeToStation).ToList();
+                run.Back();
+                Thread.Sleep(1100);
+                run.Shown.FindByName<ListView>("ItemsListView").SelectedItem = OpenStations(run).GroupedStations.Last().Single(s => s.Station.CommonName == "Bank Underground Station");
+                var again = run.Loaded<DepartureListView, DepartureListViewModel>(vm => vm != station && vm.Items.Any());
+                Assert.NotEqual(times, again.Items.Select(d => d.TimeToStation));
+                Assert.Equal(4, again.LineModelItems.Count);
             }
         }
 
@@ -119,6 +137,9 @@ namespace Tube.Tests
                 try
                 {
                     board = new DepartureDetailsViewModel(new DepartureLineModel { LineName = "DLR", LineId = "dlr" });
+                    AppDependencyBootstrapper.Container = new ContainerBuilder().Build();
+                    var unset = new DepartureDetailsViewModel(new DepartureLineModel { LineName = "DLR", LineId = "dlr" });
+                    Assert.False(unset.IsBusy || unset.IsListViewRefreshing);
                 }
                 finally
                 {
@@ -131,6 +152,23 @@ namespace Tube.Tests
                              platform.Select(d => d.DeparturesByPlatform.TimeToStationFormatted));
                 Assert.Equal("Lewisham DLR Station", platform[0].DeparturesByPlatform.DestinationFormatted);
                 Assert.Equal("DLR", board.Title);
+            }
+        }
+
+        [Fact]
+        public void StationMapKeepsOneMapForTheLatestPin()
+        {
+            using (new AppRun())
+            {
+                var control = new CustomMapControl { ShowMap = true, MapPosition = new Position(51.513, -0.089) };
+                var changes = 0;
+                control.PropertyChanged += (s, e) => changes += e.PropertyName == "MapPin" ? 1 : 0;
+                control.MapPin = new Pin { Label = "Bank" };
+                var pin = new Pin { Label = "Moorgate" };
+                control.MapPin = pin;
+
+                Assert.Equal(2, changes);
+                Assert.Same(pin, Assert.Single(control.Children.OfType<Map>()).Pins.Single());
             }
         }
 

@@ -97,10 +97,12 @@ namespace Tube.Tests
             using (var run = new AppRun())
             {
                 var central = run.Loaded<LineStatusView, LineStatusViewModel>().StatusItems.Single(l => l.Name == "Central");
+                Settings.Current.MyFavourites = "";
 
                 central.OnFavouriteCommand.Execute(central);
 
                 Assert.True(central.IsFavourite);
+                Assert.Equal("Central", central.Name);
                 Assert.Contains("\"Id\": \"central\"", Settings.Current.MyFavourites);
                 Assert.Contains("Central Line has been added to your favourites!", run.Output);
                 Assert.Contains("vibrate 50 ms", run.Output);

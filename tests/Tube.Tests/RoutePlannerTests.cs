@@ -21,12 +21,17 @@ namespace Tube.Tests
             list.SelectedItem = ((IEnumerable<Stations>)list.ItemsSource).Single();
         }
 
-        public static void Plan(AppRun run, string from, string to)
+        public static void Plan(AppRun run, string from, string to, bool swap = false)
         {
             run.Open("Route Planner");
             run.Loaded<RoutePlannerView, RoutePlannerViewModel>(vm => vm.Items.Any());
             Pick(run, "FromEntry", from);
             Pick(run, "ToEntry", to);
+            if (swap)
+            {
+                AppRun.Tap(run.Shown.FindByName<View>("SwitchDirectionImg"));
+                run.Settle();
+            }
             ((IButtonController)run.Shown.FindByName<Button>("GoButton")).SendClicked();
         }
 
@@ -54,6 +59,7 @@ namespace Tube.Tests
 
                 AppRun.Tap(run.Shown.FindByName<View>("SwitchDirectionImg"));
                 Assert.Equal("From...", run.Shown.FindByName<CustomSearchBar>("ToEntry").Placeholder);
+                Assert.IsType<RoutePlannerResultsViewModel>(new RoutePlannerResultsView().BindingContext);
             }
         }
 
@@ -63,9 +69,12 @@ namespace Tube.Tests
             using (var run = new AppRun())
             {
                 Plan(run, "canary wharf dlr", "highbury");
+                run.Pump(() => run.Shown is RoutePlannerResultsView && ((BaseViewModel)run.Shown.BindingContext).IsBusy);
+                AppRun.Tap(run.Shown.FindByName<View>("SwitchDirectionImg"));
 
                 var results = run.Loaded<RoutePlannerResultsView, RoutePlannerResultsViewModel>(vm => vm.Items.Any());
 
+                Assert.Equal("Canary Wharf DLR Station", results.RoutePlanner.FromStation.CommonName);
                 var journey = results.Items[0];
                 Assert.Equal("3", journey.Changes);
                 Assert.Equal(journey.Legs.Sum(l => l.Path.StopPoints.Length), journey.Stations);
@@ -81,6 +90,28 @@ namespace Tube.Tests
                 results = run.Loaded<RoutePlannerResultsView, RoutePlannerResultsViewModel>(vm => vm.Items[0] != journey);
 
                 Assert.Equal("Highbury & Islington Underground Station", results.RoutePlanner.FromStation.CommonName);
+                Assert.EndsWith("Get off at Canary Wharf DLR Station.", results.Items[0].JourneyDetails);
+
+                run.Server.Dispose();
+                AppRun.Tap(run.Shown.FindByName<View>("SwitchDirectionImg"));
+                results = run.Loaded<RoutePlannerResultsView, RoutePlannerResultsViewModel>(vm => vm.RoutePlanner.FromStation.CommonName == "Canary Wharf DLR Station");
+                Assert.True(results.IsDisconnected);
+                Assert.Empty(results.Items);
+            }
+        }
+
+        [Fact]
+        public void RetryAfterAFailedSwappedSearchPlansTheDirectionShown()
+        {
+            using (var run = new AppRun(serverUp: false))
+            {
+                Plan(run, "canary wharf dlr", "highbury", swap: true);
+                run.Loaded<RoutePlannerResultsView, RoutePlannerResultsViewModel>(vm => vm.IsDisconnected);
+
+                run.ServerBack();
+                AppRun.Click(run.Shown, "Retry");
+
+                var results = run.Loaded<RoutePlannerResultsView, RoutePlannerResultsViewModel>(vm => vm.Items.Any());
                 Assert.EndsWith("Get off at Canary Wharf DLR Station.", results.Items[0].JourneyDetails);
             }
         }

@@ -5,7 +5,7 @@ using Xamarin.Forms.Maps;
 namespace Tube.CustomControls
 {
     /// <summary>
-    /// Stack layout that builds a hybrid map once a pin, a nonzero position and ShowMap are all
+    /// Stack layout that builds a map once a pin, a nonzero position and ShowMap are all
     /// set.
     /// </summary>
     public class CustomMapControl : StackLayout
@@ -42,20 +42,19 @@ namespace Tube.CustomControls
                 {
                     if (ShowMap)
                     {
-                        // Type and user display are fixed here; the bindable MapType and
-                        // IsShowingUser values are not read.
+                        // Type and user display come from the bindable MapType and IsShowingUser.
                         Map map = new Map()
                         {
-                            MapType = MapType.Hybrid,
-                            IsShowingUser = true,
+                            MapType = MapType,
+                            IsShowingUser = IsShowingUser,
                         };
 
                         map.Pins.Add(MapPin);
                         // Centred on MapPosition with a 300 m radius.
                         map.MoveToRegion(MapSpan.FromCenterAndRadius(MapPosition, Distance.FromMeters(300)));
 
-                        // Each qualifying change adds another Map child; earlier children stay in
-                        // place.
+                        // Each qualifying change replaces the earlier map, so one map is shown.
+                        Children.Clear();
                         Children.Add(map);
                     }
                 }
@@ -75,7 +74,6 @@ namespace Tube.CustomControls
                 }
               
                 SetValue(MapPinProperty, value);
-                OnPropertyChanged();
             }
         }
 
@@ -90,7 +88,6 @@ namespace Tube.CustomControls
                 }
 
                 SetValue(MapPositionProperty, value);
-                OnPropertyChanged();
             }
         }
 
@@ -104,7 +101,6 @@ namespace Tube.CustomControls
                     return;
                 }
                 SetValue(ShowMapProperty, value);
-                OnPropertyChanged();
             }
         }
 

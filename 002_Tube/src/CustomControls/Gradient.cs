@@ -89,15 +89,15 @@ namespace Tube.CustomControls
             SKPoint end = Horizontal ? new SKPoint(info.Width, 0) : new SKPoint(0, info.Height);
             // Null positions spread the two colours evenly along the axis; Clamp holds the end
             // colours beyond it.
-            SKShader shader = SKShader.CreateLinearGradient(start, end, colors, null, SKShaderTileMode.Clamp);
-
-            var paint = new SKPaint
+            using (SKShader shader = SKShader.CreateLinearGradient(start, end, colors, null, SKShaderTileMode.Clamp))
+            using (var paint = new SKPaint
             {
                 Style = SKPaintStyle.Fill,
                 Shader = shader
-            };
-
-            canvas.DrawRect(new SKRect(0, 0, info.Width, info.Height), paint);
+            })
+            {
+                canvas.DrawRect(new SKRect(0, 0, info.Width, info.Height), paint);
+            }
         }
     }
 }

@@ -25,9 +25,9 @@ namespace Tube.Services {
                 = $"{TflConfig.UnifiedApi}/StopPoint/{stationNaptan}/Arrivals?";
 
             // The cache key is the URL without credentials, so the same key is used whatever
-            // app_id and app_key are appended.
+            // app_id and app_key are appended. The cached arrivals come first, then the live ones.
             return BlobCache.UserAccount
-                            .GetOrFetchObject(url,
+                            .GetAndFetchLatest(url,
                                               async () => {
                                                   return await GetRemoteAsync
                                                       (url

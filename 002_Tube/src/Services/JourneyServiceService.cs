@@ -18,10 +18,10 @@ namespace Tube.Services {
         }
 
         /// <summary>
-        /// Both routes exclude buses and set maxWalkingMinutes=0; isFastest picks LeastTime,
-        /// otherwise LeastInterchange.
+        /// Both routes exclude buses and set maxWalkingMinutes=0; isLeastChange picks
+        /// LeastInterchange, otherwise LeastTime.
         /// </summary>
-        public async Task<JourneyModel> Get(string fromIcs, string toIcs, bool isFastest) {
+        public async Task<JourneyModel> Get(string fromIcs, string toIcs, bool isLeastChange) {
             string urlLeastInterchange
                 = $"{TflConfig.UnifiedApi}/Journey/JourneyResults/{fromIcs}/to/{toIcs}?journeyPreference=LeastInterchange&mode=overground,tube,dlr,tram,tflrail&maxWalkingMinutes=0&app_id=YOUR_APP_ID&app_key=YOUR_APP_KEY";
 
@@ -31,7 +31,7 @@ namespace Tube.Services {
 
             try {
                 using (var response
-                    = await Client.Create().GetAsync(isFastest ? urlLeastTime : urlLeastInterchange)) {
+                    = await Client.Create().GetAsync(isLeastChange ? urlLeastInterchange : urlLeastTime)) {
                     response.EnsureSuccessStatusCode();
 
                     string responseContent = await response.Content.ReadAsStringAsync();

@@ -21,6 +21,7 @@ namespace Tube.ValueConverters {
                     case "national-rail": return true;
                     case "overground": return true;
                     case "tram": return true;
+                    case "tflrail": return true;
                     default: return false;
                 }
             }

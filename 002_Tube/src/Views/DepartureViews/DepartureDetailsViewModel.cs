@@ -49,8 +49,8 @@ namespace Tube.Views.DepartureViews
 
         private void ExecuteLoadItemsCommand()
         {
-            // Prevents a second subscription while one is still running; IsBusy is only reset by
-            // OnError or OnComplete.
+            // Prevents a second subscription while one is still running; IsBusy is reset by
+            // OnError or OnComplete, or when the subscription cannot be made.
             if (IsBusy)
             {
                 return;
@@ -68,6 +68,8 @@ namespace Tube.Views.DepartureViews
             }
             catch (Exception ex)
             {
+               IsBusy = false;
+               IsListViewRefreshing = false;
                Crashes.TrackError(ex);
             }
         }

@@ -429,13 +429,14 @@ namespace Tube.Views.DepartureViews
             // returned.
             FormatItems(distinctLine);
 
+            // The line models of an earlier batch or load are replaced, not added to.
+            LineModelItems.Clear();
+
             // distinctLine is a deferred query, but GroupBy over the same source yields the same
             // first elements on each pass, so the objects coloured above are the ones read here as
             // long as the source enumerates identically each time.
             foreach (var item in distinctLine)
             {
-                // Line models are appended, never cleared, so a second load (retry or reload) adds
-                // the lines again alongside the earlier ones.
                 LineModelItems.Add(new DepartureLineModel
                 {
                     LineName = item?.LineName,

@@ -60,7 +60,7 @@ namespace Tube.Views.DepartureViews
             else
             {
                 /* Linq to filter search results.  */
-                var filtered = ( viewModel.GroupedStations.Count () > 1 ? viewModel.GroupedStations [ 1 ] : viewModel.GroupedStations [ 0 ] )
+                var filtered = ( viewModel.GroupedStations.Count () > 1 ? viewModel.GroupedStations [ 1 ] : viewModel.GroupedStations.FirstOrDefault () ?? new GroupedStationsModel () )
                                 .Where ( i => i.Station.CommonName.ToLower ().Contains ( e.NewTextValue.ToLower () ) ).ToList ();
 
                 // This single group is shown in place of every existing group while search text is

@@ -94,13 +94,13 @@ namespace Tube.Views.DepartureViews {
         private async Task OnRefresh() {
             try {
                 // The fix it returns is discarded; the call only wakes location services so the
-                // reload below can find a last known location.
+                // reload below can find a last known location. The reload runs even when it fails.
                 await Geolocation.GetLocationAsync();
-
-                ExecuteLoadItemsCommand();
             } catch (Exception ex) {
                 Crashes.TrackError(ex);
             }
+
+            ExecuteLoadItemsCommand();
         }
 
         private IDisposable stationListSubscription;
@@ -138,10 +138,11 @@ namespace Tube.Views.DepartureViews {
                 return;
             }
 
-            GroupedStations.Clear();
-
-            // Clear runs before this await, so the list stays empty while the location is fetched.
+            // Clear runs after this await, so a load that overlaps another still leaves one set
+            // of groups.
             var location = await GetLocation();
+
+            GroupedStations.Clear();
 
             // A null location skips the nearby group, leaving only the full "Stations" group.
             if (location != null) {

@@ -150,9 +150,9 @@ namespace Tube.Views.FavouritesViews
 
                             // Walks the stored favourites rather than the live items, so the rows
                             // follow the stored order. A favourite whose Id is absent from the
-                            // live batch gives a null entry from FirstOrDefault.
+                            // live batch gives a null entry from FirstOrDefault, which is dropped.
                             var itemsFavourited = JsonConvert.DeserializeObject<MyFavouritesModel[]>(favJson).Select(favouriteItem =>
-                                    exist.FirstOrDefault(i => i.Id == favouriteItem.Id)).ToList();
+                                    exist.FirstOrDefault(i => i.Id == favouriteItem.Id)).Where(i => i != null).ToList();
 
                             StatusItems.ReplaceRange(itemsFavourited);
 
@@ -566,20 +566,20 @@ namespace Tube.Views.FavouritesViews
             var toast = new ToastConfig(string.Empty);
 
             // These four names are shown without the " Line" suffix. Every other name gets it, for
-            // example "Central" becomes "Central Line". The suffix is written into model.Name
-            // itself, not only into the message.
+            // example "Central" becomes "Central Line". The suffix goes into the message only.
+            var name = model.Name;
             if(model.Name != "DLR" && model.Name != "TfL Rail" && model.Name != "Tram" && model.Name != "London Overground")
             {
-                model.Name = $"{model.Name} Line";
+                name = $"{model.Name} Line";
             }
 
             if (add)
             {
-                toast = new ToastConfig($"{model.Name} has been added to your favourites!");
+                toast = new ToastConfig($"{name} has been added to your favourites!");
             }
             else
             {
-                toast = new ToastConfig($"{model.Name} has been removed from your favourites!");
+                toast = new ToastConfig($"{name} has been removed from your favourites!");
             }
 
             // The toast appears at the bottom on iOS and at the top on every other platform.

@@ -81,9 +81,9 @@ namespace Tube.Views.RoutePlannerViews
         {
 
             base.OnAppearing();
-            // The 90-degree pose matches the resting state for count 0; Handle_Tapped turns to 270
-            // on the first tap and back to 90 on the next.
-            await SwitchDirectionImg.RotateTo(90, 250, Easing.Linear);
+            // The 90-degree pose matches the resting state for count 0 and 270 the reversed one;
+            // Handle_Tapped turns to 270 on the first tap and back to 90 on the next.
+            await SwitchDirectionImg.RotateTo(count == 0 ? 90 : 270, 250, Easing.Linear);
             // Results load only when the list is empty, so returning to the page keeps the
             // journeys already fetched.
             if (viewModel.Items.Count == 0)
@@ -95,6 +95,10 @@ namespace Tube.Views.RoutePlannerViews
 
         async void Handle_Tapped(object sender, EventArgs e)
         {
+            // A load still running would drop the swapped one, so the tap is ignored until it ends.
+            if (viewModel.IsBusy)
+                return;
+
             // count only ever alternates between 0 and 1: zero means the original direction is
             // shown, one means it is reversed.
             if (count == 0)

@@ -181,17 +181,15 @@ namespace Tube.Views.RoutePlannerViews
 
             //Load journeys commands
             LoadItemsCommand = new Command(async () => await ExecuteLoadItemsCommand(RoutePlanner));
-            // Retry loads with the planner passed in, not the possibly reversed RoutePlanner, so
-            // after a reversed search a retry asks for the journey the other way round.
-            RetryCommand = new Command(async () => await OnRetry(routePlanner));
+            // Retry loads the possibly reversed RoutePlanner, the direction shown.
+            RetryCommand = new Command(async () => await OnRetry(RoutePlanner));
 
             //Set title values
             FromToDestination = new FormattedString();
-            // The constructor reads both stations' CommonName, so a planner missing either station
-            // fails here, before any load runs.
-            FromToDestination.Spans.Add(new Span { Text = RoutePlanner.FromStation.CommonName, FontSize = 14, FontAttributes = FontAttributes.Bold });
+            // A planner missing either station gets an empty name in its place.
+            FromToDestination.Spans.Add(new Span { Text = RoutePlanner.FromStation?.CommonName, FontSize = 14, FontAttributes = FontAttributes.Bold });
             FromToDestination.Spans.Add(new Span { Text = " to ", FontSize = 14 });
-            FromToDestination.Spans.Add(new Span { Text = RoutePlanner.ToStation.CommonName, FontSize = 14, FontAttributes = FontAttributes.Bold });
+            FromToDestination.Spans.Add(new Span { Text = RoutePlanner.ToStation?.CommonName, FontSize = 14, FontAttributes = FontAttributes.Bold });
 
         }
 
@@ -223,12 +221,13 @@ namespace Tube.Views.RoutePlannerViews
             try
             {
                 //Get models
-                var model = await JourneyServiceService.Get(routePlanner.FromStation.IcsCode, routePlanner.ToStation.IcsCode, routePlanner.FastestRoute);
+                var model = await JourneyServiceService.Get(routePlanner.FromStation.IcsCode, routePlanner.ToStation.IcsCode, !routePlanner.FastestRoute);
 
-                // With no journeys this returns early, but the finally block still runs and shows
-                // the disconnected state when the list is empty.
+                // With no journeys the list is emptied and this returns early; the finally block
+                // still runs and shows the disconnected state.
                 if (model.Journeys == null || !model.Journeys.Any())
                 {
+                    Items.Clear();
                     return;
                 }
 
@@ -295,12 +294,17 @@ namespace Tube.Views.RoutePlannerViews
 
                     ShowDescription = true;
                 }
+                else
+                {
+                    ShowDescription = false;
+                }
             }
             catch (Exception ex)
             {
-                // Any failure while fetching or building text is logged and swallowed. The page
-                // then relies on the finally block to pick its state.
+                // Any failure while fetching or building text is logged and swallowed, and the
+                // list is emptied. The page then relies on the finally block to pick its state.
                 Microsoft.AppCenter.Crashes.Crashes.TrackError(ex);
+                Items.Clear();
             }
             finally
             {

@@ -59,9 +59,10 @@ namespace Tube.Views.SettingViews
             // settings untouched.
             var confirm = await UserDialogs.Instance.ConfirmAsync(config);
             if (!confirm) return;
-            // This clears the stored settings under "Settings". ShowFavouritePageOnStart raises no
-            // change event here, so a bound toggle may show its old value until it is read again.
+            // This clears the stored settings under "Settings", and a bound toggle reads the reset
+            // ShowFavouritePageOnStart again.
             Settings.Clear("Settings");
+            OnPropertyChanged(nameof(ShowFavouritePageOnStart));
         }
     }
 }

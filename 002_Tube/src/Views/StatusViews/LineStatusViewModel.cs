@@ -474,8 +474,8 @@ namespace Tube.Views.StatusViews
         }
 
         /// <summary>
-        /// Toggles a line in the stored favourites. A null model does nothing. Toast and analytics
-        /// are raised only when favourites were already stored.
+        /// Toggles a line in the stored favourites. A null model does nothing. Blank stored
+        /// favourites count as an empty list.
         /// </summary>
         void OnFavourite(OpenDataModel model)
         {
@@ -486,6 +486,7 @@ namespace Tube.Views.StatusViews
             HapticService.Execute(50);
 
             string favourite = Settings.MyFavourites;
+            if (string.IsNullOrWhiteSpace(favourite)) favourite = "[]";
             List<MyFavouritesModel> items = new List<MyFavouritesModel>();
 
             if (!string.IsNullOrWhiteSpace(favourite))
@@ -569,13 +570,14 @@ namespace Tube.Views.StatusViews
 
         void ShowToast(bool add, OpenDataModel model)
         {
-            // These four names are used as they are; every other line gets " Line" appended, so
-            // "Central" becomes "Central Line has been added to your favourites!".
+            // These four names are used as they are; every other line gets " Line" appended in the
+            // toast only, so "Central" becomes "Central Line has been added to your favourites!".
+            var name = model.Name;
             if (model.Name != "DLR" && model.Name != "TfL Rail" && model.Name != "Tram" && model.Name != "London Overground")
-                model.Name = $"{model.Name} Line";
+                name = $"{model.Name} Line";
 
-            ToastConfig config = add ? new ToastConfig($"{model.Name} has been added to your favourites!")
-            : new ToastConfig($"{model.Name} has been removed from your favourites!");
+            ToastConfig config = add ? new ToastConfig($"{name} has been added to your favourites!")
+            : new ToastConfig($"{name} has been removed from your favourites!");
 
             // iOS shows the toast at the bottom and every other platform at the top.
             config.Position = Device.RuntimePlatform == "iOS" ? ToastPosition.Bottom : ToastPosition.Top;
