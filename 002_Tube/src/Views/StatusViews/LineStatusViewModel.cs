@@ -486,7 +486,8 @@ namespace Tube.Views.StatusViews
             HapticService.Execute(50);
 
             string favourite = Settings.MyFavourites;
-            if (string.IsNullOrWhiteSpace(favourite)) favourite = "[]";
+            if (string.IsNullOrWhiteSpace(favourite))
+                favourite = "[]";
             List<MyFavouritesModel> items = new List<MyFavouritesModel>();
 
             if (!string.IsNullOrWhiteSpace(favourite))
