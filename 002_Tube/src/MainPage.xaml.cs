@@ -37,7 +37,7 @@ namespace Tube
             InitializeComponent();
             MenuList = new List<MasterPageItem>();
 
-            var settingsMasterPageItem = new MasterPageItem
+            var getLineStatus = new MasterPageItem
             {
                 Title = "Line Status",
                 Icon = "ic_line_status",
@@ -87,7 +87,7 @@ namespace Tube
             };
 
 
-            MenuList.Add(settingsMasterPageItem);
+            MenuList.Add(getLineStatus);
             MenuList.Add(getLiveDepartures);
             MenuList.Add(getRoutePlanner);
             MenuList.Add(getTfLAlerts);

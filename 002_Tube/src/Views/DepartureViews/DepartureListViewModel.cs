@@ -626,22 +626,22 @@ namespace Tube.Views.DepartureViews
 
             if (properties.Any(p => p.Key == "Address" && p.Category == "Address"))
             {
-                var x = properties.Where(p => p.Key == "Address" && p.Category == "Address").Select(i => i.Value)
+                var fullAddress = properties.Where(p => p.Key == "Address" && p.Category == "Address").Select(i => i.Value)
                     .FirstOrDefault();
 
-                if (x != null)
+                if (fullAddress != null)
                 {
                     // Each comma-separated part becomes its own trimmed line, and the third part
                     // alone is the map address. Example: "1 High St, Town, AB1 2CD" gives
                     // MapAddress " AB1 2CD", untrimmed, and a three-line Address ending in a
                     // newline. With fewer than three parts the map address is empty.
-                    var address = x.Split(',');
+                    var addressParts = fullAddress.Split(',');
 
-                    MapAddress = address.Count() >= 3 ? address[2] : string.Empty;
+                    MapAddress = addressParts.Count() >= 3 ? addressParts[2] : string.Empty;
 
                     var sb = new StringBuilder();
 
-                    foreach (var item in address)
+                    foreach (var item in addressParts)
                         sb.Append(item.Trim() + Environment.NewLine);
 
                     Address = sb.ToString();

@@ -133,13 +133,13 @@ namespace Tube.Views.FavouritesViews
                         {
                             // An empty status batch leaves StatusItems unchanged, so the previous
                             // list stays on screen.
-                            var exist = items.ToList();
-                            if (!exist.Any())
+                            var lines = items.ToList();
+                            if (!lines.Any())
                             {
                                 return;
                             }
 
-                            FormatItems(exist);
+                            FormatItems(lines);
                             var favJson = Settings.MyFavourites;
 
                             // With no stored favourites the list is not replaced. onCompleted then
@@ -152,7 +152,7 @@ namespace Tube.Views.FavouritesViews
                             // follow the stored order. A favourite whose Id is absent from the
                             // live batch gives a null entry from FirstOrDefault, which is dropped.
                             var itemsFavourited = JsonConvert.DeserializeObject<MyFavouritesModel[]>(favJson).Select(favouriteItem =>
-                                    exist.FirstOrDefault(i => i.Id == favouriteItem.Id)).Where(i => i != null).ToList();
+                                    lines.FirstOrDefault(i => i.Id == favouriteItem.Id)).Where(i => i != null).ToList();
 
                             StatusItems.ReplaceRange(itemsFavourited);
 

@@ -12,19 +12,19 @@ namespace Tube.Views.StatusViews
 {
     public class LineStatusDetailsViewModel : BaseViewModel
     {
-        OpenDataModel dd;
+        OpenDataModel item;
         public OpenDataModel Item
         {
-            get => dd;
+            get => item;
             set
             {
                 // Skipping an equal value avoids raising PropertyChanged and rebinding the page
                 // for no change.
-                if (Equals(dd, value))
+                if (Equals(item, value))
                 {
                     return;
                 }
-                dd = value;
+                item = value;
                 OnPropertyChanged(nameof(Item));
             }
         }

@@ -180,11 +180,11 @@ namespace Tube.Views.StatusViews
 
                 // The stored favourites are read and parsed again for every item; an empty or
                 // whitespace value means no line is a favourite.
-                string favourite = Settings.MyFavourites;
+                string favJson = Settings.MyFavourites;
                 MyFavouritesModel[] myFavourites = null;
 
-                if (!string.IsNullOrWhiteSpace(favourite))
-                    myFavourites = JsonConvert.DeserializeObject<MyFavouritesModel[]>(favourite);
+                if (!string.IsNullOrWhiteSpace(favJson))
+                    myFavourites = JsonConvert.DeserializeObject<MyFavouritesModel[]>(favJson);
 
                 switch (item.Name)
                 {
@@ -485,14 +485,14 @@ namespace Tube.Views.StatusViews
 
             HapticService.Execute(50);
 
-            string favourite = Settings.MyFavourites;
-            if (string.IsNullOrWhiteSpace(favourite))
-                favourite = "[]";
+            string favJson = Settings.MyFavourites;
+            if (string.IsNullOrWhiteSpace(favJson))
+                favJson = "[]";
             List<MyFavouritesModel> items = new List<MyFavouritesModel>();
 
-            if (!string.IsNullOrWhiteSpace(favourite))
+            if (!string.IsNullOrWhiteSpace(favJson))
             {
-                var myFavourites = JsonConvert.DeserializeObject<MyFavouritesModel[]>(favourite);
+                var myFavourites = JsonConvert.DeserializeObject<MyFavouritesModel[]>(favJson);
 
                 // Whether the line is already a favourite is decided by matching Id.
                 var isFavourite = myFavourites.Any(i => i.Id == model.Id);
