@@ -14,8 +14,7 @@ namespace Tube.Views.DepartureViews
 		{
 			InitializeComponent ();
 
-            var departureLineModel = new DepartureLineModel();
-            viewModel = new DepartureDetailsViewModel(departureLineModel);
+            viewModel = new DepartureDetailsViewModel(new DepartureLineModel());
 
             BindingContext = viewModel;
 		}

@@ -108,10 +108,9 @@ namespace Tube.Views.DepartureViews
                     if (dep.TimeToStation != 0)
                     {
                         //Convert seconds to minutes
-                        var seconds = dep.TimeToStation;
                         // Integer division truncates, so 150 seconds gives "2 mins" and 119
                         // seconds gives "1 min".
-                        var minutes =  seconds / 60;
+                        var minutes = dep.TimeToStation / 60;
                         dep.TimeToStationFormatted = minutes > 1 ? $"{minutes} mins" : $"{minutes} min";
                     }
 

@@ -30,8 +30,7 @@ namespace Tube.Views.DepartureViews
 			InitializeComponent();
 
 			// Parameterless constructor builds a view model from a new empty Stations.
-			var testStation = new Stations();
-			this.viewModel = new DepartureListViewModel(testStation);
+			this.viewModel = new DepartureListViewModel(new Stations());
 			BindingContext = this.viewModel;
 		}
 

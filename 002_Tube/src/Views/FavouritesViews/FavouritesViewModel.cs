@@ -552,7 +552,6 @@ namespace Tube.Views.FavouritesViews
                 ExecuteLoadItemsCommand();
             }
 
-            var allFavourites = JsonConvert.SerializeObject(favourites, Formatting.Indented);
             // DistinctBy keeps the first entry for each Name, so a line already stored stays in
             // its stored place. For example, stored [Central, Jubilee] plus a new Central entry is
             // saved as [Central, Jubilee].
@@ -563,7 +562,7 @@ namespace Tube.Views.FavouritesViews
 
         void ShowToast(bool add, OpenDataModel model)
         {
-            var toast = new ToastConfig(string.Empty);
+            ToastConfig toast;
 
             // These four names are shown without the " Line" suffix. Every other name gets it, for
             // example "Central" becomes "Central Line". The suffix goes into the message only.

@@ -49,8 +49,7 @@ namespace Tube.Views.RoutePlannerViews
         {
             InitializeComponent();
             // With no view model supplied, an empty planner is used, so From and To may be null.
-            var routePlanner = new RoutePlannerViewModel.RoutePlanner();
-            viewModel = new RoutePlannerResultsViewModel(routePlanner, false);
+            viewModel = new RoutePlannerResultsViewModel(new RoutePlannerViewModel.RoutePlanner(), false);
             BindingContext = viewModel;
             From = viewModel?.RoutePlanner?.FromStation;
             To = viewModel?.RoutePlanner?.ToStation;

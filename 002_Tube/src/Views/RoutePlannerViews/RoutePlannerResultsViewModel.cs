@@ -256,12 +256,12 @@ namespace Tube.Views.RoutePlannerViews
                         if (i == count - 1)
                         {
                             //Get off at end Station
-                            journeyDetails.Append("Get off at " + item.Legs[i].ArrivalPoint.CommonName.ToString().Trim() + ". ");
+                            journeyDetails.Append("Get off at " + item.Legs[i].ArrivalPoint.CommonName.Trim() + ". ");
                         }
                         else
                         {
                             //Change at Station
-                            journeyDetails.Append("Change at " + item.Legs[i].ArrivalPoint.CommonName.ToString().Trim() + ". ");
+                            journeyDetails.Append("Change at " + item.Legs[i].ArrivalPoint.CommonName.Trim() + ". ");
                         }
 
                         if (item.Legs[i].Path.StopPoints.Any())

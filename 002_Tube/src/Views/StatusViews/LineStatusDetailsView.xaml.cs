@@ -11,10 +11,9 @@ namespace Tube.Views.StatusViews
         public LineStatusDetailsView()
         {
             InitializeComponent();
-            var openData = new OpenDataModel();
             // The page binds Title, Item and TubeMateFree on this view model, so BindingContext
             // must be set after it exists; otherwise bindings stay empty.
-            viewModel = new LineStatusDetailsViewModel(openData);
+            viewModel = new LineStatusDetailsViewModel(new OpenDataModel());
             BindingContext = viewModel;
         }
 

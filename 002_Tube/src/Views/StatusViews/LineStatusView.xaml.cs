@@ -53,13 +53,13 @@ namespace Tube.Views.StatusViews
                     currentStatusPage = new LineStatusView()
                     {
                         Title = "Current Status",
-                        Icon = (FileImageSource)"today"
+                        Icon = "today"
                     };
 
                     weekendStatusPage = new LineStatusWeekendView()
                     {
                         Title = "Weekend",
-                        Icon = (FileImageSource)"weekend"
+                        Icon = "weekend"
                     };
 
                     break;
@@ -74,8 +74,8 @@ namespace Tube.Views.StatusViews
                         Title = "Weekend",
                     };
 
-                    currentStatusPage.Icon = (FileImageSource)"tab_feed.png";
-                    weekendStatusPage.Icon = (FileImageSource)"tab_about.png";
+                    currentStatusPage.Icon = "tab_feed.png";
+                    weekendStatusPage.Icon = "tab_about.png";
                     break;
             }
 
