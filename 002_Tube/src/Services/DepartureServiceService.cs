@@ -31,7 +31,7 @@ namespace Tube.Services {
                                               async () => {
                                                   return await GetRemoteAsync
                                                       (url
-                                                       + "app_id=YOUR_APP_ID&app_key=YOUR_APP_KEY");
+                                                       + Credentials.Credentials.TflOpenDataCredentials);
                                               });
         }
 
@@ -59,7 +59,7 @@ namespace Tube.Services {
             return BlobCache.UserAccount
                             .GetAndFetchLatest(url, async () => {
                                 return await GetByNaptanAndLineIdRemote(url
-                                                                        + "app_id=YOUR_APP_ID&app_key=YOUR_APP_KEY");
+                                                                        + Credentials.Credentials.TflOpenDataCredentials);
                             });
         }
 

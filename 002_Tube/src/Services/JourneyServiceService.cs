@@ -23,10 +23,10 @@ namespace Tube.Services {
         /// </summary>
         public async Task<JourneyModel> Get(string fromIcs, string toIcs, bool isLeastChange) {
             string urlLeastInterchange
-                = $"{TflConfig.UnifiedApi}/Journey/JourneyResults/{fromIcs}/to/{toIcs}?journeyPreference=LeastInterchange&mode=overground,tube,dlr,tram,tflrail&maxWalkingMinutes=0&app_id=YOUR_APP_ID&app_key=YOUR_APP_KEY";
+                = $"{TflConfig.UnifiedApi}/Journey/JourneyResults/{fromIcs}/to/{toIcs}?journeyPreference=LeastInterchange&mode=overground,tube,dlr,tram,tflrail&maxWalkingMinutes=0&{Credentials.Credentials.TflOpenDataCredentials}";
 
             string urlLeastTime
-                = $"{TflConfig.UnifiedApi}/Journey/JourneyResults/{fromIcs}/to/{toIcs}?journeyPreference=LeastTime&mode=overground,tube,dlr,tram,tflrail&maxWalkingMinutes=0&app_id=YOUR_APP_ID&app_key=YOUR_APP_KEY";
+                = $"{TflConfig.UnifiedApi}/Journey/JourneyResults/{fromIcs}/to/{toIcs}?journeyPreference=LeastTime&mode=overground,tube,dlr,tram,tflrail&maxWalkingMinutes=0&{Credentials.Credentials.TflOpenDataCredentials}";
 
 
             try {
